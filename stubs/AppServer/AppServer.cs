@@ -21,7 +21,7 @@ namespace AppServer
         public static ServiceHost Iniciar(int port)
         {
             ServiceHost host = new ServiceHost(typeof(KNmRdevlWCF));
-            host.AddServiceEndpoint(typeof(IKNmRdevlWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/IKNmRdevlWCF");
+            host.AddServiceEndpoint(typeof(IKNmRdevlWCF), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + port + "/IKNmRdevlWCF");
             host.Open();
             return host;
         }
