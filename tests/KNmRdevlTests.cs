@@ -55,6 +55,10 @@ namespace Tests
 
             Assert.Equal(1, servidor.ProgramLogin(new object[] { "" }, out datosLogin, out error));
             Assert.Equal("Falta el usuario", error);
+
+            host.Close();
+            Assert.Equal(1, servidor.ProgramLogin(new object[] { "ana" }, out datosLogin, out error));
+            Assert.NotEqual("", error);
         }
 
         [Fact]
