@@ -9,7 +9,7 @@ namespace KNmRdevlBD
     [Guid("784EF676-5FC7-4C4B-BF67-7D4A432BA74D")]
     public interface IAppServerGateway
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -29,8 +29,8 @@ namespace KNmRdevlBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private String g_valueA;
-        private String g_valueB;
+        private String g_host;
+        private String g_port;
 
         //BEGIN IAppServerAPI
         public object AS_ApplyUpdates(String ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -474,18 +474,18 @@ namespace KNmRdevlBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IKNmRdevlWCF>(valueA, valueB).Channel;
+            g_host = host;
+            g_port = port;
+            com = new ServiceWrapper<IKNmRdevlWCF>(host, port).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {
