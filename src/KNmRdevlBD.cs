@@ -388,9 +388,8 @@ namespace KNmRdevlBD
         {
             try
             {
-                object[] pDataINn = (object[])pDataIN;
-                int response = com.GenerarRMT(pDataINn);
-                return response;
+                object[] pArrDataIN = (object[])pDataIN;
+                return com.GenerarRMT(pArrDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -438,10 +437,10 @@ namespace KNmRdevlBD
         {
             try
             {
-                object[] pDataINn = (object[])pDataIN;
-                object[] pDataOUTo;
-                int response = com.EjecutarSQL(pDataINn, out pDataOUTo, out pStError);
-                pDataOUT = pDataOUTo;
+                object[] pArrDataIN = (object[])pDataIN;
+                object[] pArrDataOUT;
+                int response = com.EjecutarSQL(pArrDataIN, out pArrDataOUT, out pStError);
+                pDataOUT = pArrDataOUT;
                 return response;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -451,19 +450,19 @@ namespace KNmRdevlBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                object[] pDataINn = (object[])pDataIN;
-                object[] pDataOUTo;
-                int response = com.EjecutarSQL(pDataINn, out pDataOUTo, out pStError);
-                pDataOUT = pDataOUTo;
+                object[] pArrDataIN = (object[])pDataIN;
+                object[] pArrDataOUT;
+                int response = com.EjecutarSQL(pArrDataIN, out pArrDataOUT, out pStError);
+                pDataOUT = pArrDataOUT;
                 return response;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] pDataINn = (object[])pDataIN;
-                object[] pDataOUTo;
-                int response = com.EjecutarSQL(pDataINn, out pDataOUTo, out pStError);
-                pDataOUT = pDataOUTo;
+                object[] pArrDataIN = (object[])pDataIN;
+                object[] pArrDataOUT;
+                int response = com.EjecutarSQL(pArrDataIN, out pArrDataOUT, out pStError);
+                pDataOUT = pArrDataOUT;
                 return response;
             }
             catch (Exception ex)
