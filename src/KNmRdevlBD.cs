@@ -73,7 +73,7 @@ namespace KNmRdevlBD
             }
 
             object[] pArrParams;
-            if (Params is System.Object[] && !(Params is System.DBNull))
+            if (Params is System.Object[])
             {
                 pArrParams = (object[])Params;
             }
